@@ -182,8 +182,7 @@ public class SatelliteManager : MonoBehaviour
         }
         if (R1BtnDown)
         {
-            // Allows the index to reach tleList.Count, one past the last satellite.
-            if (satelliteIndex < tleList.Count)
+            if (satelliteIndex < tleList.Count - 1)
             {
                 satelliteIndex++;
                 clickAudio.Play();

@@ -44,7 +44,7 @@ public class SatelliteSpawner : MonoBehaviour
             double eccentricity = double.Parse("0." + lines[i + 2].Substring(26, 7)); // add leading "0." to the eccentricity string
             double argOfPerigee = double.Parse(lines[i + 2].Substring(34, 8));
             double meanAnomaly = double.Parse(lines[i + 2].Substring(43, 8));
-            double meanMotion = double.Parse(lines[i + 1].Substring(52, 11));
+            double meanMotion = double.Parse(lines[i + 2].Substring(52, 11));
 
             Debug.Log("Parsed TLE data for satellite " + name + ": inclination=" + inclination + ", raan=" + raan + ", eccentricity=" + eccentricity + ", argOfPerigee=" + argOfPerigee + ", meanAnomaly=" + meanAnomaly + ", meanMotion=" + meanMotion);
 
@@ -99,6 +99,8 @@ public class SatelliteSpawner : MonoBehaviour
 
         // adjust true anomaly to be in the range 0 to 2*pi
         trueAnomaly %= (2 * Math.PI);
+        // in degrees, as the argument of perigee it is added to
+        trueAnomaly *= 180 / Math.PI;
 
         // calculate position vector in orbital plane
         double rOrbit = semiMajorAxis * (1 - eccentricity * Math.Cos(eccentricAnomaly));
