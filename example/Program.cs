@@ -9,6 +9,7 @@ using UnityEngine;
 
 var scene = new Scene(Scene.DataFolder());
 int frame = 0;
+const float kilometre = 0.00015696124f; // SatelliteManager's scale of a kilometre on the board
 
 void Run(int frames, string step)
 {
@@ -29,7 +30,7 @@ void ShowTracker()
     Console.WriteLine($"   selected look angles: azimuth {scene.manager.Azimuth:F2}, elevation {scene.manager.Elevation:F2}");
     var lit = Enumerable.Range(0, scene.Earth.transform.childCount - 1).Select(scene.Satellite).Where(s => s.transform.Find("Spot Light").gameObject.activeSelf);
     Console.WriteLine("   spot lights on: " + string.Join(", ", lit.Select(s => s.name)));
-    Console.WriteLine($"   board at {scene.board.transform.position}, {Vector3.Distance(scene.board.transform.position, scene.manager.boardOrgin.GetComponent<BoardLook>().followTarget.transform.position):F3} from the selection");
+    Console.WriteLine($"   board at {scene.board.transform.position}, {Vector3.Distance(scene.board.transform.position, scene.board.GetComponent<BoardLook>().followTarget.transform.position):F3} from the selection");
 }
 
 Run(2, "tracker started");
@@ -39,11 +40,11 @@ for (int i = 0; i < scene.manager.tleList.Count; i++)
 {
     GameObject satellite = scene.Satellite(i);
     float radius = Vector3.Distance(satellite.transform.position, scene.Earth.transform.position);
-    Console.WriteLine($"   {satellite.name}: {radius:F4} from the Earth's centre ({radius / 0.00015696124f:F0} km) at {satellite.transform.position}");
+    Console.WriteLine($"   {satellite.name}: {radius:F4} from the Earth's centre ({radius / kilometre:F0} km) at {satellite.transform.position}");
 }
 Vector3 issBefore = scene.Satellite(0).transform.position;
 Run(30, "half a second on");
-Console.WriteLine($"   ISS moved {Vector3.Distance(issBefore, scene.Satellite(0).transform.position) / 0.00015696124f:F2} km");
+Console.WriteLine($"   ISS moved {Vector3.Distance(issBefore, scene.Satellite(0).transform.position) / kilometre:F2} km");
 ShowTracker();
 
 Press(WandButton.Two, "next satellite");

@@ -34,7 +34,7 @@ public class Scene
     public Scene(string logFolder)
     {
         Host.Reset();
-        string data = DataFolder();
+        string data = DataFolder(), amateur = Path.Combine(data, "TLE", "amateur.txt");
         Application.persistentDataPath = data;
         Application.dataPath = logFolder;
 
@@ -87,11 +87,11 @@ public class Scene
         rotatorController.satelliteManager = manager;
 
         iss = new GameObject("ISS Position").AddComponent<ISSPosition>();
-        iss.SatTLE = ParserTLE.ParseFile(Path.Combine(data, "TLE", "amateur.txt"), null).First(t => t.getName() == "ISS (ZARYA)");
+        iss.SatTLE = ParserTLE.ParseFile(amateur, null).First(t => t.getName() == "ISS (ZARYA)");
         iss.antiochCA = new Coordinate(38.0049, -121.8058, 0);
 
         spawner = new GameObject("Satellite Spawner").AddComponent<SatelliteSpawner>();
-        spawner.tleFilePath = Path.Combine(data, "TLE", "amateur.txt");
+        spawner.tleFilePath = amateur;
         spawner.spherePrefab = Prefab("Sphere");
 
         GameObject antennaObject = new GameObject("Dipole Antenna");

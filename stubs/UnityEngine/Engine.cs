@@ -57,7 +57,7 @@ namespace UnityEngine
             return component;
         }
 
-        public static GameObject Find(string name) => Host.objects.FirstOrDefault(o => o.name == name && o.activeInHierarchy);
+        public static GameObject Find(string name) => Host.Objects.FirstOrDefault(o => o.name == name);
 
         /// <summary>Calls the named message on every script of this object, as physics does for trigger events.</summary>
         public void SendMessage(string methodName, object value)
