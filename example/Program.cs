@@ -113,7 +113,5 @@ using (var log = new StreamReader(new FileStream(Path.Combine(Application.dataPa
     Console.WriteLine("   " + log.ReadToEnd().Trim().Split('\n').Last());
 }
 
-// As the engine does at quit: OnDestroy closes the log and the serial port; the rotator's sender thread never
-// ends, so the process ends here.
+// As the engine does at quit: OnDestroy closes the log, stops the rotator's sender thread and closes the serial port.
 Host.Quit();
-Environment.Exit(0);

@@ -169,7 +169,7 @@ public class DipoleAntenna : MonoBehaviour
                 else
                 {
                     // Otherwise, we connect the two bottom vertices to the corresponding two vertices in the row above us
-                    int i = 6 * (numPhiSubdivisions * (thetaIndex - 1) + phiIndex);
+                    int i = 6 * (numPhiSubdivisions * thetaIndex + phiIndex);
                     triangles[i] = bottomLeft;
                     triangles[i + 1] = bottomLeft + numPhiSubdivisions;
                     triangles[i + 2] = bottomRight;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Ports;
 using System.Threading;
 using UnityEngine;
@@ -19,6 +20,8 @@ public class RotatorController : MonoBehaviour
     private double elevation = 0;
 
     private SerialPort serialPort;
+    private Thread thread;
+    private readonly ManualResetEvent stopSending = new ManualResetEvent(false);
 
     void Start()
     {
@@ -27,7 +30,7 @@ public class RotatorController : MonoBehaviour
         serialPort.Open();
 
         // Start a new thread to send serial commands
-        Thread thread = new Thread(SendSerialCommands);
+        thread = new Thread(SendSerialCommands);
         thread.Start();
     }
 
@@ -41,18 +44,20 @@ public class RotatorController : MonoBehaviour
 
     void SendSerialCommands()
     {
-        while (true)
+        while (!stopSending.WaitOne(0))
         {
             // Send the serial command to the rotator controller
-            string command = string.Format("{0:000.0};{1:000.0}\r", azimuth, elevation);
+            string command = string.Format(CultureInfo.InvariantCulture, "{0:000.0};{1:000.0}\r", azimuth, elevation);
             serialPort.Write(command);
-            Thread.Sleep(1000);
+            stopSending.WaitOne(1000);
         }
     }
 
     void OnDestroy()
     {
-        // Close the serial port when the script is destroyed
+        // Stop the sender thread, then close the serial port when the script is destroyed
+        stopSending.Set();
+        thread?.Join();
         serialPort.Close();
     }
 }

@@ -23,6 +23,7 @@ public class SatelliteManager : MonoBehaviour
     /// </summary>
     private const float scaleFactor = 0.00015696124f;
     private GameObject earth;
+    private Dictionary<int, GameObject> satellites = new Dictionary<int, GameObject>();
     public List<Tle> tleList = new List<Tle>();
     private List<Sgp4> sgp4PropagatorList = new List<Sgp4>();
     private const float earthRadius = 6371f;
@@ -99,10 +100,11 @@ public class SatelliteManager : MonoBehaviour
     {
         // Instantiate satellite prefabs and set initial positions
         Tle tle = tleList[TLEcounter];
-        // Children are found by index later, so spawn order must match tleList order.
+        // Kept under its tleList index, as the active passes spawn out of list order.
         GameObject satellite = Instantiate(satellitePrefab, Vector3.zero, Quaternion.identity);
         satellite.transform.SetParent(earth.transform);
         satellite.name = tle.getName();
+        satellites[TLEcounter] = satellite;
         if(fileName.Equals("amateur"))
         {
             TLEcounter += 1;
@@ -136,6 +138,12 @@ public class SatelliteManager : MonoBehaviour
             {
                 totalLoadedSatellites = 0;
                 fileName = "active";
+                // The amateur satellites make way for the active ones.
+                foreach (GameObject satellite in satellites.Values)
+                {
+                    Destroy(satellite);
+                }
+                satellites.Clear();
             }
             loadOnce = false;
             filePath = Application.persistentDataPath + "/TLE/active.txt";
@@ -256,10 +264,10 @@ public class SatelliteManager : MonoBehaviour
                     continue;
                 }
 
-                // Find the corresponding child object in the Earth object and update its position
-                if (i + 1 < earth.transform.childCount)
+                // Find the satellite spawned for this entry, if any, and update its position
+                if (satellites.ContainsKey(i))
                 {
-                    GameObject satellite = earth.transform.GetChild(i + 1).gameObject;
+                    GameObject satellite = satellites[i];
                     if (satellite != null)
                     {
                         satellite.transform.localPosition = position;
@@ -295,12 +303,12 @@ public class SatelliteManager : MonoBehaviour
                 {
                     updateCounter = maxSatelliteUpdatesPerFrame;
                     //recompute a satellites position
-                    if (satelliteIndex < tleList.Count && satelliteIndex + 1 < earth.transform.childCount)
+                    if (satelliteIndex < tleList.Count && satellites.ContainsKey(satelliteIndex))
                     {
                         try
                         {
                             position = ComputeSatellitePosition(satelliteIndex, tleList[satelliteIndex], currentTime, reusableData);
-                            earth.transform.GetChild(satelliteIndex + 1).localPosition = position;
+                            satellites[satelliteIndex].transform.localPosition = position;
                         }
                         catch (System.ArgumentException)
                         {

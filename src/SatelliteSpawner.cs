@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -35,16 +36,15 @@ public class SatelliteSpawner : MonoBehaviour
             
             // Extract the TLE data from the lines
             string name = lines[i].Trim(); // trim newline character
-            // Fields are read by fixed column; double.Parse uses the current culture, so a
-            // comma-decimal locale can fail here.
-            double inclination = double.Parse(lines[i + 2].Substring(8, 8));
-            double raan = double.Parse(lines[i + 2].Substring(17, 8));
+            // Fields are read by fixed column, with the TLE's '.' decimals whatever the machine's culture.
+            double inclination = double.Parse(lines[i + 2].Substring(8, 8), CultureInfo.InvariantCulture);
+            double raan = double.Parse(lines[i + 2].Substring(17, 8), CultureInfo.InvariantCulture);
             // TLE stores eccentricity with an implied leading decimal point, so digits "0006703"
             // become 0.0006703.
-            double eccentricity = double.Parse("0." + lines[i + 2].Substring(26, 7)); // add leading "0." to the eccentricity string
-            double argOfPerigee = double.Parse(lines[i + 2].Substring(34, 8));
-            double meanAnomaly = double.Parse(lines[i + 2].Substring(43, 8));
-            double meanMotion = double.Parse(lines[i + 2].Substring(52, 11));
+            double eccentricity = double.Parse("0." + lines[i + 2].Substring(26, 7), CultureInfo.InvariantCulture); // add leading "0." to the eccentricity string
+            double argOfPerigee = double.Parse(lines[i + 2].Substring(34, 8), CultureInfo.InvariantCulture);
+            double meanAnomaly = double.Parse(lines[i + 2].Substring(43, 8), CultureInfo.InvariantCulture);
+            double meanMotion = double.Parse(lines[i + 2].Substring(52, 11), CultureInfo.InvariantCulture);
 
             Debug.Log("Parsed TLE data for satellite " + name + ": inclination=" + inclination + ", raan=" + raan + ", eccentricity=" + eccentricity + ", argOfPerigee=" + argOfPerigee + ", meanAnomaly=" + meanAnomaly + ", meanMotion=" + meanMotion);
 

@@ -15,6 +15,9 @@ public class JobTests
     const float scale = 0.00015696124f;
     readonly Scene scene = new Scene(Directory.CreateTempSubdirectory().FullName);
 
+    // Every job runs as on a machine whose culture writes decimal commas.
+    public JobTests() => CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+
     static string Output(Action act)
     {
         TextWriter console = Console.Out;
@@ -69,7 +72,6 @@ public class JobTests
     public void TriggerLoadsAFifthOfTheActiveListAPressForFivePressesOnly()
     {
         scene.Frames(2);
-        int amateur = scene.manager.tleList.Count;
         for (int press = 1; press <= 6; press++)
         {
             Press(WandButton.T5);
@@ -77,8 +79,11 @@ public class JobTests
             int active = scene.manager.tleList.Count;
             int loaded = Enumerable.Range(0, Math.Min(press, 5)).Sum(offset => (active - offset + 4) / 5);
             Assert.Equal($"Showing: {loaded}/{active}\nactive satellites", scene.texts[2].text);
-            Assert.Equal(1 + amateur + loaded, scene.Earth.transform.childCount);
+            Assert.Equal(1 + loaded, scene.Earth.transform.childCount);
         }
+        Press(WandButton.Two);
+        Assert.Equal(scene.manager.tleList[1].getName(), ShownNames[1]);
+        Assert.Equal(scene.manager.tleList[1].getName(), scene.board.GetComponent<BoardLook>().followTarget.name);
     }
 
     [Fact]
@@ -128,8 +133,14 @@ public class JobTests
         }
         Match angles = Regex.Match(command, @"^(\d{3}\.\d);(-?\d{3}\.\d)$");
         Assert.True(angles.Success, command);
-        Assert.Equal(scene.manager.Azimuth, double.Parse(angles.Groups[1].Value), 0.2);
-        Assert.Equal(scene.manager.Elevation, double.Parse(angles.Groups[2].Value), 0.2);
+        Assert.Equal(scene.manager.Azimuth, double.Parse(angles.Groups[1].Value, CultureInfo.InvariantCulture), 0.2);
+        Assert.Equal(scene.manager.Elevation, double.Parse(angles.Groups[2].Value, CultureInfo.InvariantCulture), 0.2);
+
+        Host.Quit();
+        Thread.Sleep(100);
+        int sent = scene.rotator.Commands.Count;
+        Thread.Sleep(1200);
+        Assert.Equal(sent, scene.rotator.Commands.Count);
     }
 
     [Fact]
@@ -156,7 +167,7 @@ public class JobTests
     public void SpawnerSkipsGroupsWithShortLinesOrWrongLineNumbersAndPutsAPolarOrbitOverThePole()
     {
         string[] iss = File.ReadAllLines(scene.spawner.tleFilePath).Take(3).ToArray();
-        string polar = $"2 99999 {90,8:F4} {0,8:F4} 0000000 {0,8:F4} {90,8:F4} {15,11:F8}000010";
+        string polar = FormattableString.Invariant($"2 99999 {90,8:F4} {0,8:F4} 0000000 {0,8:F4} {90,8:F4} {15,11:F8}000010");
         scene.spawner.tleFilePath = Path.Combine(Application.dataPath, "test.txt");
         File.WriteAllLines(scene.spawner.tleFilePath, new[] { "SHORT", iss[1].Substring(0, 60), iss[2], "SWAPPED", iss[2], iss[1], "POLAR", iss[1], polar });
         string log = Output(() => scene.Frames(1));
@@ -176,6 +187,8 @@ public class JobTests
         Assert.Equal(5001, vertices.Length);
         Assert.Equal(6 * 100 * 49, mesh.triangles.Length);
         Assert.Equal(5000, mesh.triangles.Max());
+        Assert.Equal(new[] { 0, 1, 2 }, mesh.triangles.Take(3));
+        Assert.NotEqual(0, mesh.triangles.Last());
         Assert.Contains(vertices, v => v.magnitude > 0);
         scene.Frames(1);
         Assert.NotSame(vertices, mesh.vertices);
