@@ -153,11 +153,11 @@ public class SatelliteManager : MonoBehaviour
             TLECounterOffset++;
         }
 
-        TryGetButtonDown(WandButton.A, out bool rstickBtnDown, 0, PlayerIndex.One);
-        TryGetButtonDown(WandButton.Y, out bool selectBtnDown, 0, PlayerIndex.One);
+        TryGetButtonDown(WandButton.A, out bool aBtnDown, 0, PlayerIndex.One);
+        TryGetButtonDown(WandButton.Y, out bool yBtnDown, 0, PlayerIndex.One);
         // Toggles fast time, which advances timeMult 0.1 minutes per frame, about 6 simulated
         // minutes per real second at 60 fps.
-        if (rstickBtnDown)
+        if (aBtnDown)
         {
             if(fastTimeConst == 0)
             {
@@ -169,7 +169,7 @@ public class SatelliteManager : MonoBehaviour
             }
             clickAudio.Play();
         }
-        if (selectBtnDown)
+        if (yBtnDown)
         {
             // Returns the simulated clock to real time.
             timeMult = 0f;
@@ -178,9 +178,9 @@ public class SatelliteManager : MonoBehaviour
        
         timeMult += fastTimeConst;
         // Change satelliteIndex
-        TryGetButtonDown(WandButton.One, out bool L1BtnDown, 0, PlayerIndex.One);
-        TryGetButtonDown(WandButton.Two, out bool R1BtnDown, 0, PlayerIndex.One);
-        if (L1BtnDown)
+        TryGetButtonDown(WandButton.One, out bool oneBtnDown, 0, PlayerIndex.One);
+        TryGetButtonDown(WandButton.Two, out bool twoBtnDown, 0, PlayerIndex.One);
+        if (oneBtnDown)
         {
             if(satelliteIndex > 0)
             {
@@ -188,7 +188,7 @@ public class SatelliteManager : MonoBehaviour
                 clickAudio.Play();
             }
         }
-        if (R1BtnDown)
+        if (twoBtnDown)
         {
             if (satelliteIndex < tleList.Count - 1)
             {
@@ -324,14 +324,14 @@ public class SatelliteManager : MonoBehaviour
 
             // Relies on child Text order: first is the name list, second is the time, third is the
             // count.
-            Text text1 = texts[1];
-            Text text2 = texts[0];
-            Text text3 = texts[2];
+            Text timeText = texts[1];
+            Text namesText = texts[0];
+            Text countText = texts[2];
 
             // Change the satellite name at index 1 and update the text UI labels
-            text2.text = satelliteName1 + "\n" + satelliteName2 + "\n" + satelliteName3 + "\n";
-            text1.text = "Time: " + currentTime;
-            text3.text = "Showing: " + totalLoadedSatellites + "/" + tleList.Count<Tle>() + "\n" + fileName + " satellites";
+            namesText.text = satelliteName1 + "\n" + satelliteName2 + "\n" + satelliteName3 + "\n";
+            timeText.text = "Time: " + currentTime;
+            countText.text = "Showing: " + totalLoadedSatellites + "/" + tleList.Count + "\n" + fileName + " satellites";
 
             // The whole list is propagated within one frame before yielding.
             yield return null; // Update satellite positions once per frame
@@ -342,8 +342,8 @@ public class SatelliteManager : MonoBehaviour
     {
         // Uses WGS-72 here while the displayed positions use WGS-84, so look angles and board
         // position can differ slightly.
-        Sgp4Data issPos = SatFunctions.getSatPositionAtTime(SatTLE, now, Sgp4.wgsConstant.WGS_72);
-        Point3d llaSphe = SatFunctions.calcSphericalCoordinate(observer, now, issPos);
+        Sgp4Data satellitePos = SatFunctions.getSatPositionAtTime(SatTLE, now, Sgp4.wgsConstant.WGS_72);
+        Point3d llaSphe = SatFunctions.calcSphericalCoordinate(observer, now, satellitePos);
         Azimuth = llaSphe.y;
         Elevation = llaSphe.z;
         if (Elevation >= minElevation)
