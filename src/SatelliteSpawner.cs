@@ -77,7 +77,7 @@ public class SatelliteSpawner : MonoBehaviour
 
         // calculate the mean anomaly at the current time
         double timeInOrbit = (Time.time - (int)Time.time) * orbitalPeriod; // time elapsed in the current orbit
-        double currentMeanAnomaly = meanAnomaly * Math.PI / 180 + meanMotion * 2 * Math.PI / (24 * 60 * 60) * timeInOrbit;
+        double currentMeanAnomaly = meanAnomaly * Math.PI / 180 + meanMotionRad * timeInOrbit;
 
         // adjust mean anomaly to be in the range 0 to 2*pi
         currentMeanAnomaly %= (2 * Math.PI);
