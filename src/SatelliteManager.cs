@@ -265,9 +265,8 @@ public class SatelliteManager : MonoBehaviour
                 }
 
                 // Find the satellite spawned for this entry, if any, and update its position
-                if (satellites.ContainsKey(i))
+                if (satellites.TryGetValue(i, out GameObject satellite))
                 {
-                    GameObject satellite = satellites[i];
                     if (satellite != null)
                     {
                         satellite.transform.localPosition = position;
@@ -303,12 +302,12 @@ public class SatelliteManager : MonoBehaviour
                 {
                     updateCounter = maxSatelliteUpdatesPerFrame;
                     //recompute a satellites position
-                    if (satelliteIndex < tleList.Count && satellites.ContainsKey(satelliteIndex))
+                    if (satelliteIndex < tleList.Count && satellites.TryGetValue(satelliteIndex, out GameObject selected))
                     {
                         try
                         {
                             position = ComputeSatellitePosition(satelliteIndex, tleList[satelliteIndex], currentTime, reusableData);
-                            satellites[satelliteIndex].transform.localPosition = position;
+                            selected.transform.localPosition = position;
                         }
                         catch (System.ArgumentException)
                         {
