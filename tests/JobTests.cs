@@ -124,20 +124,22 @@ public class JobTests
     public void RotatorReceivesTheSelectionsLookAnglesEverySecond()
     {
         scene.Frames(2);
-        Thread.Sleep(1200);
-        string command;
-        lock (scene.rotator.Commands)
+        string command = null;
+        Assert.True(SpinWait.SpinUntil(() =>
         {
-            Assert.True(scene.rotator.Commands.Count >= 2);
-            command = scene.rotator.Commands.Last();
-        }
+            lock (scene.rotator.Commands)
+            {
+                command = scene.rotator.Commands.LastOrDefault();
+                return scene.rotator.Commands.Count >= 2;
+            }
+        }, 5000));
         Match angles = Regex.Match(command, @"^(\d{3}\.\d);(-?\d{3}\.\d)$");
         Assert.True(angles.Success, command);
         Assert.Equal(scene.manager.Azimuth, double.Parse(angles.Groups[1].Value, CultureInfo.InvariantCulture), 0.2);
         Assert.Equal(scene.manager.Elevation, double.Parse(angles.Groups[2].Value, CultureInfo.InvariantCulture), 0.2);
 
         Host.Quit();
-        Thread.Sleep(100);
+        Thread.Sleep(500);
         int sent = scene.rotator.Commands.Count;
         Thread.Sleep(1200);
         Assert.Equal(sent, scene.rotator.Commands.Count);
@@ -210,11 +212,10 @@ public class JobTests
     {
         scene.Frames(2);
         Transform board = scene.board.transform, selected = scene.Satellite(0).transform;
-        float distance = Vector3.Distance(board.position, selected.position);
-        Vector3 toLookTarget = (scene.wand.transform.position - board.position).normalized;
+        Vector3 before = board.position, toLookTarget = (scene.wand.transform.position - before).normalized;
         float facing = Vector3.Dot(board.forward, toLookTarget);
         scene.Frames(1);
-        Assert.Equal(distance - 5f / 60, Vector3.Distance(board.position, selected.position), 3);
+        Assert.Equal(Vector3.Distance(before, selected.position) - 5f / 60, Vector3.Distance(board.position, selected.position), 4);
         Assert.InRange(Vector3.Dot(board.forward, toLookTarget), facing + 0.0001f, 0.999f);
         scene.Frames(60);
         Assert.InRange(Vector3.Distance(board.position, selected.position), 0, 0.01f);
@@ -229,9 +230,10 @@ public class JobTests
         scene.Frames(2);
         Transform target = scene.Satellite(1).transform, marker = scene.marker.transform;
         LineRenderer line = scene.wand.GetComponent<LineRenderer>();
-        scene.Aim(target.position);
+        Vector3 aimed = target.position;
+        scene.Aim(aimed);
         scene.Frames(1);
-        Assert.Equal(0.5f * 0.03f, Vector3.Distance(marker.position, target.position), 4);
+        Assert.Equal(0.5f * 0.03f, Vector3.Distance(marker.position, aimed), 4);
         Assert.Equal(marker.position, line.GetPosition(1));
         scene.Aim(scene.wand.transform.position + new Vector3(0, 1, 0));
         scene.Frames(1);

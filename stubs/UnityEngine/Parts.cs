@@ -173,7 +173,8 @@ namespace UnityEngine
             {
                 Vector3 toCentre = sphere.transform.position - ray.origin;
                 float along = Vector3.Dot(toCentre, ray.direction), radius = sphere.radius * sphere.transform.lossyScale.x;
-                float distance = along - (float)Math.Sqrt(radius * radius - toCentre.magnitude * toCentre.magnitude + along * along);
+                Vector3 offAxis = toCentre - ray.direction * along;
+                float distance = along - (float)Math.Sqrt(radius * radius - Vector3.Dot(offAxis, offAxis));
                 if (distance >= 0 && distance <= maxDistance)
                 {
                     maxDistance = distance;
