@@ -228,9 +228,9 @@ public class JobTests
     public void PointerMarksTheRaysHitOnASatelliteElseRaycastDistanceAhead()
     {
         scene.Frames(2);
-        Transform target = scene.Satellite(1).transform, marker = scene.marker.transform;
+        Transform marker = scene.marker.transform;
         LineRenderer line = scene.wand.GetComponent<LineRenderer>();
-        Vector3 aimed = target.position;
+        Vector3 aimed = scene.Satellite(1).transform.position;
         scene.Aim(aimed);
         scene.Frames(1);
         Assert.Equal(0.5f * 0.03f, Vector3.Distance(marker.position, aimed), 4);
